@@ -1,0 +1,87 @@
+using System.Threading.Tasks;
+using TaleWorlds.CampaignSystem;
+using TaleWorlds.CampaignSystem.Actions;
+using TaleWorlds.CampaignSystem.Party;
+using TaleWorlds.CampaignSystem.Party.PartyComponents;
+using TaleWorlds.CampaignSystem.Settlements;
+using TaleWorlds.CampaignSystem.Settlements.Buildings;
+using TaleWorlds.Core;
+using TaleWorlds.Library;
+using TaleWorlds.Localization;
+using UsefulCompanions.Core;
+
+
+namespace UsefulCompanions
+{
+    /// <summary>
+    /// Daily governor, XP and recruitment work, plus caravan handling on settlement entry and
+    /// engineering XP on building upgrades.
+    /// </summary>
+    public class UCMainBehavior : CampaignBehaviorBase
+    {
+        private readonly UCManageXP XPManager = new UCManageXP();
+        private readonly UCManageRecruit RecruitManager = new UCManageRecruit();
+        private readonly UCGovernorWork GovernorManager = new UCGovernorWork();
+        public bool uctest = false;
+
+        public override void RegisterEvents()
+        {
+            CampaignEvents.DailyTickEvent.AddNonSerializedListener(this, OnDailyTick);
+            CampaignEvents.SettlementEntered.AddNonSerializedListener(this, OnSettlementEntered);
+            
+            CampaignEvents.OnBuildingLevelChangedEvent.AddNonSerializedListener(this, OnBuildingLevelChanged);
+        }
+        /// <summary>
+        /// Nothing is saved; the managers are rebuilt each session.
+        /// </summary>
+        public override void SyncData(IDataStore dataStore)
+        {
+        }
+
+        private void OnSettlementEntered(MobileParty party, Settlement settlement, Hero hero)
+        {
+            RecruitManager.CaravanEnterCity(party, settlement);
+        }
+
+        private void OnDailyTick()
+        {
+            // The settlement pass runs on a worker thread while party XP, prisoner recruitment and
+            // party rebuilding run here; the Wait keeps the daily tick from returning before both
+            // halves finish.
+            Task dailySettlement = Task.Run(() => DailySettlement());
+            XPManager.PartyXP();
+            foreach (WarPartyComponent w in Clan.PlayerClan.WarPartyComponents)
+                RecruitManager.RecruitPrisoners(w.MobileParty);
+            UsefulCompanions.Behaviors.Parties.UCParties.instance.RebuildParties();
+            dailySettlement.Wait();
+        }
+
+        private void OnBuildingLevelChanged(Town t, Building b, int i)
+        {
+            if(t.Governor == null) return;
+            // The governor earns Engineering XP equal to the construction cost of the building
+            // whose level changed.
+            t.Governor.AddSkillXp(DefaultSkills.Engineering, b.GetConstructionCost());
+        }
+
+        private Task DailySettlement()
+        {
+            // Walks Settlement.All from the end and skips null entries.
+            for(int i = Settlement.All.Count - 1; i >= 0; i--)
+            {
+                if(Settlement.All[i] == null) continue;
+                Settlement s = Settlement.All[i];
+                // Support and prisoner sales need a town with a governor; XP is checked for every
+                // town and castle, governed or not.
+                if(s.Town != null && s.Town.Governor != null)
+                {
+                    GovernorManager.DailySupport(s);
+                    GovernorManager.SellPrisoners(s);
+                }
+                if(s.IsCastle || s.IsTown) XPManager.DailyGovernorXP(s);
+                if(s.IsCastle) GovernorManager.BoundTradeUpdate(s);
+            }
+            return Task.CompletedTask;
+        }
+    }
+}
