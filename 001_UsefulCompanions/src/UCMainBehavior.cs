@@ -52,7 +52,7 @@ namespace UsefulCompanions
             XPManager.PartyXP();
             foreach (WarPartyComponent w in Clan.PlayerClan.WarPartyComponents)
                 RecruitManager.RecruitPrisoners(w.MobileParty);
-            UsefulCompanions.Behaviors.Parties.UCParties.instance.RebuildParties();
+            global::UsefulCompanions.Behaviors.Parties.UCParties.instance.RebuildParties();
             dailySettlement.Wait();
         }
 

@@ -83,6 +83,9 @@ namespace UsefulCompanions
             AddBehavior<UCDialogues>();
             AddBehavior<UCParties>();
 
+            if ((bool)configMod["UC_hero_creation"].Item1)
+                ReplaceBehavior<UCHeroCreationCampaignBehavior, HeroCreationCampaignBehavior>(NHLoader.TaskMode.OnLoad);
+
             // Wanderer spawning is added last and only when wanderer management is on.
             if ((bool)configMod["wanderers_management"].Item1)
                 AddBehavior<UCWanderers>();

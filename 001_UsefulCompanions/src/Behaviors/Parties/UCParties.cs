@@ -20,7 +20,6 @@ using TaleWorlds.CampaignSystem.ViewModelCollection.ClanManagement.Categories;
 using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.SaveSystem;
-using UsefulCompanions.Behaviors.OrderCenter;
 using NoHarmony2;
 
 namespace UsefulCompanions.Behaviors.Parties

@@ -1,6 +1,7 @@
 using TaleWorlds.Library;
 using TaleWorlds.CampaignSystem.TournamentGames;
 using TaleWorlds.CampaignSystem;
+using TaleWorlds.Localization;
 
 namespace UsefulCompanions.Tournaments.UI
 {
@@ -11,12 +12,19 @@ namespace UsefulCompanions.Tournaments.UI
     {
         private UCMatchVM _currentMatch;
 
-        /// <summary>
-        /// The round slots are never filled here, so RefreshValues throws until all four are
-        /// assigned.
-        /// </summary>
         private UCRoundVM[] rounds = new UCRoundVM[4];
         private bool _isCurrentMatchActive;
+
+        /// <summary>
+        /// Fills the four round slots from the tournament's rounds.
+        /// </summary>
+        public UCTournamentVM(UCPrivateTournament logic)
+        {
+            Round1 = new UCRoundVM(new TextObject("{=UCTr0001}First round").ToString(), logic.Rounds[0]);
+            Round2 = new UCRoundVM(new TextObject("{=UCTr0002}Second round").ToString(), logic.Rounds[1]);
+            Round3 = new UCRoundVM(new TextObject("{=UCTr0003}Third round").ToString(), logic.Rounds[2]);
+            Round4 = new UCRoundVM(new TextObject("{=UCTr0004}Final round").ToString(), logic.Rounds[3]);
+        }
 
         public override void RefreshValues()
         {
