@@ -26,6 +26,8 @@ namespace UsefulCompanions.Tournaments.UI
         public override void OnMissionScreenInitialize()
         {
             base.OnMissionScreenInitialize();
+            logic = base.Mission.GetMissionBehavior<UCPrivateTournament>();
+            gLayer = new GauntletLayer(1);
             dSource = new UCTournamentVM(logic);
             gMovie = gLayer.LoadMovie("PTournament", dSource);
             // cam is only set in AfterStart, so it stays null until that has run.

@@ -1,4 +1,5 @@
 using TaleWorlds.MountAndBlade;
+using TaleWorlds.MountAndBlade.View.Missions;
 
 namespace UsefulCompanions.Tournaments.UI
 {
@@ -8,5 +9,13 @@ namespace UsefulCompanions.Tournaments.UI
     [ViewCreatorModule]
     class UCTournamentUIConf
     {
+        /// <summary>
+        /// Views of the private tournament's mission.
+        /// </summary>
+        [ViewMethod("UCPrivateTournament")]
+        public static MissionView[] OpenPrivateTournament(Mission mission)
+        {
+            return new MissionView[] { new UCMissionUITournamentView() };
+        }
     }
 }
