@@ -142,6 +142,19 @@ namespace Tests
             Assert.Equal(1900, w.MainHero.Gold);
         }
 
+        [Fact]
+        public void AKindAlreadyPlannedIsToppedUpToTheMarketsStock()
+        {
+            World w = Play.Start();
+            Quartermaster(w, cheapest: false);
+            w.MainHero.Gold = 20000;
+            w.TownNorth.ItemRoster.AddToCounts(w.Fish, -25);
+            VisitAndLeave(w, w.TownNorth);
+            Assert.Equal(25, w.MainParty.ItemRoster.GetItemNumber(w.Fish));
+            Assert.Equal(0, w.TownNorth.ItemRoster.GetItemNumber(w.Fish));
+            Assert.Equal(20000 - 25 * 20, w.MainHero.Gold);
+        }
+
         const string Lure = "Try to lure bandits out";
 
         static GameMenuManager AtHideout(World w)

@@ -27,7 +27,14 @@ namespace Host
         public MobileParty MainParty, WarParty, Caravan, RivalParty;
 
         /// <summary>Traits of the game's data that the defaults don't name.</summary>
-        public static readonly TraitObject Surgeon = new TraitObject("Surgeon"), EngineerSkills = new TraitObject("EngineerSkills"), ScoutSkills = new TraitObject("ScoutSkills");
+        public static readonly TraitObject Surgeon, EngineerSkills, ScoutSkills;
+
+        static World()
+        {
+            Surgeon = new TraitObject("Surgeon");
+            EngineerSkills = new TraitObject("EngineerSkills");
+            ScoutSkills = new TraitObject("ScoutSkills");
+        }
 
         static T Add<T>(T o) => MBObjectManager.Instance.RegisterObject(o);
 

@@ -178,7 +178,7 @@ namespace UsefulCompanions.Dialogues
 
 				ushort g = 0;
 				if (plannedBuy.ContainsKey(elt.Item1))
-					g = plannedBuy[elt.Item1].Item2;
+					g = plannedBuy[elt.Item1].Item1;
 				if (nbFoodParty.ContainsKey(elt.Item1)) {
 					// Skips a type already at its limit: in morale mode sDays/3.5 days of food or
 					// twice the per-type quota, otherwise 90% of the whole target.
@@ -192,7 +192,7 @@ namespace UsefulCompanions.Dialogues
 					maxBuy = Math.Min(elt.Item2 - g, maxFoodBuy);
 
 				if (plannedBuy.ContainsKey(elt.Item1))
-					g = plannedBuy[elt.Item1].Item2;
+					g = plannedBuy[elt.Item1].Item1;
 				else
 					g = 0;
 
