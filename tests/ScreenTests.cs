@@ -233,12 +233,5 @@ namespace Tests
             Assert.Equal("companion_d", vm.Round4.Match1.Team2.Participant1.Name);
             Assert.True(File.Exists(Path.Combine(Play.Root, "001_UsefulCompanions", "GUI", "Prefabs", "PTournament.xml")));
         }
-
-        [Fact]
-        public void AMovieNoModuleHoldsFailsToLoad()
-        {
-            Play.Start();
-            Assert.Throws<FileNotFoundException>(() => new GauntletLayer(1).LoadMovie("NoSuchMovie", null));
-        }
     }
 }

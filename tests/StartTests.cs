@@ -103,6 +103,30 @@ namespace Tests
             Assert.Contains("UCDisguiseDetectionModel was displaced", Play.Log);
         }
 
+        /// <summary>Where the game's model or behaviour is missing, a decoration is skipped and a replacement added, both logged.</summary>
+        [Fact]
+        public void MissingGameModelsAndBehavioursAreLogged()
+        {
+            Play.Load("remove_auto_give_troops=true");
+            GameHost.SubModules.Insert(0, new RemovingModule());
+            GameHost.StartCampaign();
+            Assert.Null(Campaign.Current.Models.InventoryCapacityModel);
+            Assert.Contains("UCGarrisonTroops", Campaign.Current.CampaignBehaviors.Select(b => b.GetType().Name));
+            Assert.Contains("InventoryCapacityModel not found, UCInventoryCapacityModel skipped", Play.Log);
+            Assert.Contains("GarrisonTroopsCampaignBehavior not found, UCGarrisonTroops added", Play.Log);
+        }
+
+        /// <summary>Takes the game's inventory model and garrison behaviour out before the module's start.</summary>
+        class RemovingModule : TaleWorlds.MountAndBlade.MBSubModuleBase
+        {
+            public override void OnGameStart(TaleWorlds.Core.Game game, TaleWorlds.Core.IGameStarter starter)
+            {
+                var s = (CampaignGameStarter)starter;
+                s.Models.RemoveAll(m => m is InventoryCapacityModel);
+                s.CampaignBehaviors.RemoveAll(b => b is GarrisonTroopsCampaignBehavior);
+            }
+        }
+
         class DisplacingModule : TaleWorlds.MountAndBlade.MBSubModuleBase
         {
             public override void OnGameStart(TaleWorlds.Core.Game game, TaleWorlds.Core.IGameStarter starter)
