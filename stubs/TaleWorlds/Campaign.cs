@@ -407,7 +407,6 @@ namespace TaleWorlds.CampaignSystem
     public class Clan : MBObjectBase, IFaction
     {
         public static Clan PlayerClan { get; set; }
-        public static MBReadOnlyList<Clan> All => MBObjectManager.Instance.GetObjectTypeList<Clan>();
         public TextObject Name;
         public Hero Leader { get; set; }
         public Kingdom Kingdom { get; set; }

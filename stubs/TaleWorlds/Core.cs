@@ -47,7 +47,6 @@ namespace TaleWorlds.Core
     {
         static readonly Random _random = new Random();
         public static int RandomInt(int maxValue) { lock (_random) return _random.Next(maxValue); }
-        public static float RandomFloat { get { lock (_random) return (float)_random.NextDouble(); } }
     }
 
     public static class Extensions

@@ -260,7 +260,7 @@ namespace TaleWorlds.Engine.GauntletUI
             string file = GameMovies.Contains(movieName) ? movieName : ModulePaths.Select(p => Path.Combine(p, "GUI", "Prefabs", movieName + ".xml")).FirstOrDefault(File.Exists);
             if (file == null)
                 throw new FileNotFoundException("No module holds the movie " + movieName);
-            var movie = new GauntletMovie(movieName, dataSource, file);
+            var movie = new GauntletMovie(movieName, dataSource);
             MoviesAndDataSources.Add(Tuple.Create<IGauntletMovie, ViewModel>(movie, dataSource));
             return movie;
         }
@@ -269,8 +269,7 @@ namespace TaleWorlds.Engine.GauntletUI
         {
             public string MovieName { get; }
             public ViewModel DataSource { get; }
-            public string PrefabPath { get; }
-            public GauntletMovie(string name, ViewModel dataSource, string path) { MovieName = name; DataSource = dataSource; PrefabPath = path; }
+            public GauntletMovie(string name, ViewModel dataSource) { MovieName = name; DataSource = dataSource; }
         }
     }
 }

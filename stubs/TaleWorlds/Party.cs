@@ -146,12 +146,10 @@ namespace TaleWorlds.CampaignSystem.Party
         }
 
         public bool IsMobile => MobileParty != null;
-        public bool IsSettlement => Settlement != null;
         public Hero LeaderHero => IsMobile ? MobileParty.LeaderHero : Settlement.OwnerClan?.Leader;
         public TextObject Name => IsMobile ? MobileParty.Name : Settlement.Name;
         public int NumberOfPrisoners => PrisonRoster.TotalManCount;
         public int NumberOfRegularMembers => MemberRoster.TotalRegulars;
-        public int NumberOfAllMembers => MemberRoster.TotalManCount;
         public int NumberOfPackAnimals => IsMobile ? MobileParty.ItemRoster.Where(e => e.EquipmentElement.Item.IsPackAnimal).Sum(e => e.Amount) : 0;
         public int PartySizeLimit => (int)Campaign.Current.Models.PartySizeLimitModel.GetPartyMemberSizeLimit(this).ResultNumber;
         public int PrisonerSizeLimit => (int)Campaign.Current.Models.PartySizeLimitModel.GetPartyPrisonerSizeLimit(this).ResultNumber;
@@ -222,7 +220,6 @@ namespace TaleWorlds.CampaignSystem.Party
         public bool IsLordParty => PartyComponent is LordPartyComponent;
         public bool IsCaravan => PartyComponent is CaravanPartyComponent;
         public bool IsMilitia => PartyComponent is MilitiaPartyComponent;
-        public bool IsGarrison => PartyComponent is GarrisonPartyComponent;
         public bool IsVillager => PartyComponent is VillagerPartyComponent;
         public bool IsBandit => PartyComponent is BanditPartyComponent;
         public bool IsBanditBossParty => PartyComponent is BanditPartyComponent b && b.IsBossParty;
@@ -282,7 +279,6 @@ namespace TaleWorlds.CampaignSystem.Settlements
 
         public bool IsTown => Town != null && Town.IsTown;
         public bool IsCastle => Town != null && !Town.IsTown;
-        public bool IsFortification => Town != null;
         public bool IsVillage => Village != null;
         public List<Village> BoundVillages => All.Where(s => s.Village != null && s.Village.Bound == this).Select(s => s.Village).ToList();
         public List<Hero> Notables => Hero.AllAliveHeroes.Where(h => h.IsNotable && h.CurrentSettlement == this).ToList();

@@ -41,7 +41,6 @@ namespace TaleWorlds.CampaignSystem.Conversation
     {
         readonly List<ConversationSentence> _lines = new List<ConversationSentence>();
         public string CurrentToken { get; private set; }
-        public string LastHeroLine { get; private set; }
 
         internal ConversationSentence AddLine(ConversationSentence line)
         {
@@ -65,10 +64,10 @@ namespace TaleWorlds.CampaignSystem.Conversation
             line.Consequence?.Invoke();
             CurrentToken = line.OutputToken;
             ConversationSentence reply = _lines.Where(l => !l.IsPlayer && l.InputToken == CurrentToken && l.Holds).OrderByDescending(l => l.Priority).FirstOrDefault();
-            if (reply == null) return LastHeroLine = null;
+            if (reply == null) return null;
             reply.Consequence?.Invoke();
             CurrentToken = reply.OutputToken;
-            return LastHeroLine = new TextObject(reply.Text).ToString();
+            return new TextObject(reply.Text).ToString();
         }
     }
 }
@@ -152,11 +151,12 @@ namespace TaleWorlds.CampaignSystem.GameMenus
             CurrentMenu.Init?.Invoke(new MenuCallbackArgs(_context));
         }
 
-        public List<string> VisibleOptionTexts => CurrentMenu.Options.Where(o => o.Condition == null || o.Condition(new MenuCallbackArgs(_context))).Select(o => new TextObject(o.Text).ToString()).ToList();
+        bool IsShown(GameMenuOption o) => o.Condition == null || o.Condition(new MenuCallbackArgs(_context));
+        public List<string> VisibleOptionTexts => CurrentMenu.Options.Where(IsShown).Select(o => new TextObject(o.Text).ToString()).ToList();
 
         public void ChooseOption(string text)
         {
-            GameMenuOption option = CurrentMenu.Options.First(o => (o.Condition == null || o.Condition(new MenuCallbackArgs(_context))) && new TextObject(o.Text).ToString() == text);
+            GameMenuOption option = CurrentMenu.Options.First(o => IsShown(o) && new TextObject(o.Text).ToString() == text);
             option.Consequence?.Invoke(new MenuCallbackArgs(_context));
         }
 
@@ -236,12 +236,6 @@ namespace TaleWorlds.CampaignSystem.Party
             ScreenManager.Layers.Add(layer);
             Game.Current.EventManager.TriggerEvent(new TutorialContextChangedEvent(TutorialContexts.PartyScreen));
         }
-
-        public static void CloseScreen()
-        {
-            ScreenManager.Layers.Clear();
-            Game.Current.EventManager.TriggerEvent(new TutorialContextChangedEvent(TutorialContexts.MapWindow));
-        }
     }
 }
 
@@ -265,10 +259,14 @@ namespace TaleWorlds.CampaignSystem.ViewModelCollection.Party
         public MBBindingList<PartyCharacterVM> OtherPartyTroops { get; } = new MBBindingList<PartyCharacterVM>();
         public PartyVM(PartyScreenLogic logic)
         {
-            foreach (var e in logic.LeftOwnerParty.MemberRoster.GetTroopRoster())
-                OtherPartyTroops.Add(new PartyCharacterVM(e, PartyScreenLogic.TroopType.Member, PartyScreenLogic.PartyRosterSide.Left, logic.IsTroopTransferableDelegate(e.Character, PartyScreenLogic.TroopType.Member, PartyScreenLogic.PartyRosterSide.Left, logic.LeftOwnerParty)));
-            foreach (var e in logic.RightOwnerParty.MemberRoster.GetTroopRoster())
-                MainPartyTroops.Add(new PartyCharacterVM(e, PartyScreenLogic.TroopType.Member, PartyScreenLogic.PartyRosterSide.Right, logic.IsTroopTransferableDelegate(e.Character, PartyScreenLogic.TroopType.Member, PartyScreenLogic.PartyRosterSide.Right, logic.LeftOwnerParty)));
+            Show(OtherPartyTroops, logic.LeftOwnerParty, PartyScreenLogic.PartyRosterSide.Left, logic);
+            Show(MainPartyTroops, logic.RightOwnerParty, PartyScreenLogic.PartyRosterSide.Right, logic);
+        }
+
+        static void Show(MBBindingList<PartyCharacterVM> list, PartyBase party, PartyScreenLogic.PartyRosterSide side, PartyScreenLogic logic)
+        {
+            foreach (var e in party.MemberRoster.GetTroopRoster())
+                list.Add(new PartyCharacterVM(e, PartyScreenLogic.TroopType.Member, side, logic.IsTroopTransferableDelegate(e.Character, PartyScreenLogic.TroopType.Member, side, logic.LeftOwnerParty)));
         }
     }
 }
