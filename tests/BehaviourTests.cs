@@ -152,6 +152,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ANotableWhoAlreadySupportsTheOwnerIsLeftAsItIs()
+        {
+            World w = Play.Start();
+            w.TownNorth.Town.Governor = w.CompanionA;
+            w.CompanionA.SetSkillValue(DefaultSkills.Charm, 210);
+            w.Merchant.SupporterOf = w.PlayerClan;
+            GameHost.PassDays(1);
+            Assert.DoesNotContain("merchant_north now supports our clan", Play.Messages);
+            // Only the daily share of the town's loyalty, 70 / 2.
+            Assert.Equal(35f, Xp(w.CompanionA, DefaultSkills.Charm));
+        }
+
+        [Fact]
         public void ACaravanInATownHiresMercenariesOfItsCulture()
         {
             World w = Play.Start();

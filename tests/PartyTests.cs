@@ -66,6 +66,19 @@ namespace Tests
             GameHost.PassDays(1);
             Assert.Null(w.CompanionC.PartyBelongedTo);
             Assert.Empty(Record(w.CompanionB).heroList);
+            Assert.Contains("companion_c is already busy and can't join companion_b's party.", Play.Messages);
+        }
+
+        [Fact]
+        public void ACompanionWhoCanNoLongerJoinIsReportedAndDropped()
+        {
+            World w = Play.Start();
+            DestroyAndCapture(w);
+            EndCaptivityAction.ApplyByReleasing(w.CompanionB);
+            w.CompanionC.ChangeState(Hero.CharacterStates.Dead);
+            GameHost.PassDays(1);
+            Assert.Contains("companion_c can't join companion_b's party anymore.", Play.Messages);
+            Assert.Empty(Record(w.CompanionB).heroList);
         }
 
         [Fact]
@@ -147,6 +160,22 @@ namespace Tests
             hero.SetSkillValue(DefaultSkills.OneHanded, 120);
             Campaign.Current.GetCampaignBehavior<IHeroCreationCampaignBehavior>().DeriveSkillsFromTraits(hero, w.NorthFighterTemplate);
             Assert.Equal(120, hero.GetSkillValue(DefaultSkills.OneHanded));
+        }
+
+        [Fact]
+        public void FightingStylesAddToTheLevelsFlatValues()
+        {
+            Play.Start();
+            int[] Skills(TraitObject style)
+            {
+                var template = new CharacterObject("soldier_" + style.StringId) { Occupation = Occupation.Soldier };
+                template.SetTraitLevel(style, 2);
+                Hero hero = HeroCreator.CreateSpecialHero(template);
+                return new[] { DefaultSkills.OneHanded, DefaultSkills.TwoHanded, DefaultSkills.Polearm, DefaultSkills.Bow,
+                    DefaultSkills.Crossbow, DefaultSkills.Throwing, DefaultSkills.Athletics, DefaultSkills.Riding }.Select(hero.GetSkillValue).ToArray();
+            }
+            Assert.Equal(new[] { 60, 25, 25, 120, 30, 30, 65, 5 }, Skills(DefaultTraits.ArcherFIghtingSkills));
+            Assert.Equal(new[] { 60, 110, 85, 25, 25, 40, 55, 10 }, Skills(DefaultTraits.HuscarlFightingSkills));
         }
 
         [Fact]

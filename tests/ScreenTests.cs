@@ -13,6 +13,8 @@ using TaleWorlds.CampaignSystem.TournamentGames;
 using TaleWorlds.Core;
 using TaleWorlds.Engine.GauntletUI;
 using TaleWorlds.Library;
+using TaleWorlds.MountAndBlade;
+using TaleWorlds.MountAndBlade.View.Missions;
 using TaleWorlds.ScreenSystem;
 using UsefulCompanions.Dialogues;
 using UsefulCompanions.Tournaments;
@@ -216,7 +218,8 @@ namespace Tests
                 new TournamentTeam(0xFF0000FF, heroes.Skip(1).Select(h => new TournamentParticipant(h.CharacterObject)).ToArray()));
             var rounds = new[] { new TournamentRound(Match(w.MainHero, w.CompanionA), Match(w.CompanionB, w.CompanionC)),
                 new TournamentRound(Match(w.MainHero, w.CompanionB)), new TournamentRound(Match(w.MainHero, w.RivalLord)), new TournamentRound(Match(w.MainHero, w.CompanionD)) };
-            GameHost.OpenMission("UCPrivateTournament", new[] { "camera_instance" }, new UCPrivateTournament(rounds));
+            Mission mission = GameHost.OpenMission("UCPrivateTournament", new[] { "camera_instance" }, new UCPrivateTournament(rounds));
+            Assert.NotNull(mission.MissionBehaviors.OfType<MissionView>().Single().MissionScreen.CustomCamera);
 
             var movie = ((GauntletLayer)ScreenManager.FocusedLayer).MoviesAndDataSources.Single();
             Assert.Equal("PTournament", movie.Item1.MovieName);

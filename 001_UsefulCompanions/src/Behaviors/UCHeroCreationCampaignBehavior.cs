@@ -158,16 +158,16 @@ namespace UsefulCompanions.Behaviors {
                 polearm += 10;
             }
 
-            // These lines replace the per-style sums above with flat values. With a level of 2,
-            // melee is 60, ranged 50, athletics and riding 40.
-            oneHanded = fightingSkillValues * fightClose;
-            twoHanded = fightingSkillValues * fightClose;
-            polearm = fightingSkillValues * fightClose;
-            bow = fightingSkillValues * fightRange;
-            crossbow = fightingSkillValues * fightRange;
-            throwing = fightingSkillValues * fightRange;
-            athletics = fightingSkillValues * nonfighting;
-            riding = fightingSkillValues * nonfighting;
+            // The level's flat values add to the per-style sums above. With a level of 2, melee
+            // gets 60, ranged 50, athletics and riding 40.
+            oneHanded += fightingSkillValues * fightClose;
+            twoHanded += fightingSkillValues * fightClose;
+            polearm += fightingSkillValues * fightClose;
+            bow += fightingSkillValues * fightRange;
+            crossbow += fightingSkillValues * fightRange;
+            throwing += fightingSkillValues * fightRange;
+            athletics += fightingSkillValues * nonfighting;
+            riding += fightingSkillValues * nonfighting;
 
             int scoutingNonFight = 0;
             int scoutSkill = 0;

@@ -180,11 +180,10 @@ namespace UsefulCompanions.Core
                             suspName.Add(n.Name.ToString());
                     }
                 }
-                else
+                else if (n.SupporterOf != n.CurrentSettlement.OwnerClan)
                 {
                     // Switching allegiance needs a margin of 20 over the notable's relation with
-                    // the current supported clan's leader; this also fires, and grants XP, when
-                    // that clan is already the owner.
+                    // the current supported clan's leader.
                     if (n.GetRelation(n.CurrentSettlement.OwnerClan.Leader) + baseScore + bonus > 20 + n.GetRelation(n.SupporterOf.Leader))
                     {
                         n.SupporterOf = n.CurrentSettlement.OwnerClan;

@@ -240,13 +240,13 @@ namespace UsefulCompanions.Behaviors.Parties
                         // reported and removed from the saved list for good.
                         if (h.IsDead || h.IsDisabled || h.IsChild || h.Clan != Clan.PlayerClan)
                         {
-                            InformationManager.DisplayMessage(new InformationMessage($"{h.Name}" + new TextObject(" can't join 's party anymore.").ToString(), Color.ConvertStringToColor("#ff0000ff")));
+                            InformationManager.DisplayMessage(new InformationMessage($"{h.Name}" + new TextObject($" can't join {k.Key.Name}'s party anymore.").ToString(), Color.ConvertStringToColor("#ff0000ff")));
                             noBelongingHero.Add(h);
                             continue;
                         }
                         else if ( h.GovernorOf!=null || (h.PartyBelongedTo !=null && (h.PartyBelongedTo.LeaderHero==h ||HasRole(h))))
                         {
-                            InformationManager.DisplayMessage(new InformationMessage($"{h.Name}" + new TextObject(" is already busy and can't join 's party.").ToString()));
+                            InformationManager.DisplayMessage(new InformationMessage($"{h.Name}" + new TextObject($" is already busy and can't join {k.Key.Name}'s party.").ToString()));
                             noBelongingHero.Add(h);
                             continue;
                         }

@@ -30,8 +30,6 @@ namespace UsefulCompanions.Tournaments.UI
             gLayer = new GauntletLayer(1);
             dSource = new UCTournamentVM(logic);
             gMovie = gLayer.LoadMovie("PTournament", dSource);
-            // cam is only set in AfterStart, so it stays null until that has run.
-            base.MissionScreen.CustomCamera = cam;
             // All input goes to this layer while the screen is open, and it is released again on
             // finalize.
             gLayer.InputRestrictions.SetInputRestrictions(true, InputUsageMask.All);
@@ -58,6 +56,7 @@ namespace UsefulCompanions.Tournaments.UI
             cam = Camera.CreateCamera();
             Vec3 vec = default;
             gameEntity.GetCameraParamsFromCameraScript(cam, ref vec);
+            base.MissionScreen.CustomCamera = cam;
         }
     }
 }
