@@ -188,6 +188,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ATownWhoseCultureHasNoMercenariesHiresNone()
+        {
+            World w = Play.Start();
+            w.TownNorth.Culture = new CultureObject("east");
+            EnterSettlementAction.ApplyForParty(w.Caravan, w.TownNorth);
+            Assert.DoesNotContain(w.Caravan.MemberRoster.GetTroopRoster(), e => e.Character.Occupation == Occupation.Mercenary);
+        }
+
+        [Fact]
         public void AnUpgradedBuildingGivesItsGovernorEngineeringXp()
         {
             World w = Play.Start();

@@ -82,6 +82,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ACapturedCompanionStaysWithItsCaptor()
+        {
+            World w = Play.Start();
+            DestroyAndCapture(w);
+            TakePrisonerAction.Apply(w.RivalParty.Party, w.CompanionC);
+            EndCaptivityAction.ApplyByReleasing(w.CompanionB);
+            GameHost.PassDays(1);
+            Assert.True(w.CompanionC.IsPrisoner);
+            Assert.Null(w.CompanionC.PartyBelongedTo);
+            Assert.Equal(w.RivalParty.Party, w.CompanionC.PartyBelongedToAsPrisoner);
+        }
+
+        [Fact]
         public void ADisbandedPartyLosesItsRecordAndTheOptionStopsRebuilds()
         {
             World w = Play.Start();
@@ -107,6 +120,18 @@ namespace Tests
             Assert.Equal(new[] { w.CompanionC, w.CompanionA }, record.heroList);
             Assert.Equal(w.CompanionC, record.scout);
             Assert.Equal(w.TownNorth, record.origin);
+        }
+
+        [Fact]
+        public void OnlyTheFirstMapReturnAfterTheClanScreenRefreshesRecords()
+        {
+            World w = Play.Start();
+            GameHost.OpenClanScreen();
+            GameHost.ReturnToMap();
+            w.MainParty.MemberRoster.RemoveTroop(w.CompanionA.CharacterObject);
+            w.WarParty.AddElementToMemberRoster(w.CompanionA.CharacterObject, 1);
+            GameHost.ReturnToMap();
+            Assert.Equal(new[] { w.CompanionC }, Record(w.CompanionB).heroList);
         }
 
         static int Recruitable(Settlement s) => s.HeroesWithoutParty.Count(h => h.CanBeCompanion);

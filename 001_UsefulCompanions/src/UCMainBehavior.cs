@@ -45,10 +45,9 @@ namespace UsefulCompanions
 
         private void OnDailyTick()
         {
-            // The settlement pass runs on a worker thread while party XP, prisoner recruitment and
-            // party rebuilding run here; the Wait keeps the daily tick from returning before both
-            // halves finish.
-            Task dailySettlement = Task.Run(() => DailySettlement());
+            // The settlement pass runs first, on this thread, so it never works on the game state
+            // while party XP, prisoner recruitment and party rebuilding do.
+            Task dailySettlement = DailySettlement();
             XPManager.PartyXP();
             foreach (WarPartyComponent w in Clan.PlayerClan.WarPartyComponents)
                 RecruitManager.RecruitPrisoners(w.MobileParty);

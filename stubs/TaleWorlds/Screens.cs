@@ -363,6 +363,11 @@ namespace TaleWorlds.MountAndBlade.View.Missions
             Layers.Add(layer);
             ScreenManager.Layers.Add(layer);
         }
+        public void RemoveLayer(ScreenLayer layer)
+        {
+            Layers.Remove(layer);
+            ScreenManager.Layers.Remove(layer);
+        }
     }
 
     public abstract class MissionView : MissionBehavior

@@ -66,6 +66,8 @@ namespace UsefulCompanions.Core
                     n = 5;
 
                 CharacterObject mm = GetMercenary(settlement.Culture, party.LeaderHero.GetSkillValue(DefaultSkills.Leadership));
+                if (mm == null)
+                    return;
                 party.AddElementToMemberRoster(mm, n, false);
 
                 party.LeaderHero.AddSkillXp(DefaultSkills.Leadership, mm.Tier * 2 * n);

@@ -138,6 +138,7 @@ namespace UsefulCompanions.Behaviors.Parties
                     UpdateParty(currParty);
                     currParty = null;
                 }
+                clanScreen = false;
             }
         }
         public void UpdateParty(Hero h)
@@ -244,7 +245,7 @@ namespace UsefulCompanions.Behaviors.Parties
                             noBelongingHero.Add(h);
                             continue;
                         }
-                        else if ( h.GovernorOf!=null || (h.PartyBelongedTo !=null && (h.PartyBelongedTo.LeaderHero==h ||HasRole(h))))
+                        else if (h.IsPrisoner || h.GovernorOf!=null || (h.PartyBelongedTo !=null && (h.PartyBelongedTo.LeaderHero==h ||HasRole(h))))
                         {
                             InformationManager.DisplayMessage(new InformationMessage($"{h.Name}" + new TextObject($" is already busy and can't join {k.Key.Name}'s party.").ToString()));
                             noBelongingHero.Add(h);

@@ -39,6 +39,7 @@ namespace UsefulCompanions.Tournaments.UI
         public override void OnMissionScreenFinalize()
         {
             gLayer.InputRestrictions.ResetInputRestrictions();
+            base.MissionScreen.RemoveLayer(gLayer);
             gMovie = null;
             gLayer = null;
             // dSource is finalized after the layer references are cleared and before the base
