@@ -27,7 +27,7 @@ namespace UsefulCompanions
 				foreach (TroopRosterElement troopRosterElement in settlement.MilitiaPartyComponent.Party.MemberRoster.GetTroopRoster())
 				{
 					count += troopRosterElement.Number;
-					num += (float)troopRosterElement.Number * (float)troopRosterElement.Character.Level;
+					num += troopRosterElement.Number * (float)troopRosterElement.Character.Level;
 				}
 			}
 			if (settlement.Town != null && settlement.Town.GarrisonParty != null)
@@ -35,17 +35,17 @@ namespace UsefulCompanions
 				foreach (TroopRosterElement troopRosterElement2 in settlement.Town.GarrisonParty.MemberRoster.GetTroopRoster())
 				{
 					count += troopRosterElement2.Number;
-					num += (float)troopRosterElement2.Number * (float)troopRosterElement2.Character.Level;
+					num += troopRosterElement2.Number * (float)troopRosterElement2.Character.Level;
 				}
 			}
-			float num2 = (float)Hero.MainHero.GetSkillValue(DefaultSkills.Roguery);
+			float num2 = Hero.MainHero.GetSkillValue(DefaultSkills.Roguery);
 			if (Hero.MainHero.GetPerkValue(DefaultPerks.Roguery.TwoFaced) && num2 > 0f)
 			{
 				num2 *= 1f + DefaultPerks.Roguery.TwoFaced.PrimaryBonus * 0.01f;
 			}
 			// Detection pressure grows with renown and the average troop level of militia and
 			// garrison; Math.Max avoids dividing by zero when both are empty.
-			float num3 = 0.0001f * (float)Clan.PlayerClan.Renown + 0.005f * (num / (float)Math.Max(1, count));
+			float num3 = 0.0001f * (float)Clan.PlayerClan.Renown + 0.005f * (num / Math.Max(1, count));
 			if (effectiveer != null && effectiveer != Hero.MainHero)
 			{
 				if (effectiveer.GetPerkValue(DefaultPerks.Roguery.TwoFaced) && effectiveer.GetSkillValue(DefaultSkills.Roguery) > 0f)
@@ -61,7 +61,7 @@ namespace UsefulCompanions
 			}
 			// For example, Roguery 100 with no scout, renown 0 and average level 10 gives 0.3 −
 			// 0.05 + 0.3 = 0.55, clamped to 0–1.
-			return MathF.Clamp(0.003f * (float)num2 - num3 + 0.3f, 0f, 1f);
+			return MathF.Clamp(0.003f * num2 - num3 + 0.3f, 0f, 1f);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Threading.Tasks;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.Party;
@@ -47,12 +46,11 @@ namespace UsefulCompanions
         {
             // The settlement pass runs first, on this thread, so it never works on the game state
             // while party XP, prisoner recruitment and party rebuilding do.
-            Task dailySettlement = DailySettlement();
+            DailySettlement();
             XPManager.PartyXP();
             foreach (WarPartyComponent w in Clan.PlayerClan.WarPartyComponents)
                 RecruitManager.RecruitPrisoners(w.MobileParty);
             global::UsefulCompanions.Behaviors.Parties.UCParties.instance.RebuildParties();
-            dailySettlement.Wait();
         }
 
         private void OnBuildingLevelChanged(Town t, Building b, int i)
@@ -63,7 +61,7 @@ namespace UsefulCompanions
             t.Governor.AddSkillXp(DefaultSkills.Engineering, b.GetConstructionCost());
         }
 
-        private Task DailySettlement()
+        private void DailySettlement()
         {
             // Walks Settlement.All from the end and skips null entries.
             for(int i = Settlement.All.Count - 1; i >= 0; i--)
@@ -80,7 +78,6 @@ namespace UsefulCompanions
                 if(s.IsCastle || s.IsTown) XPManager.DailyGovernorXP(s);
                 if(s.IsCastle) GovernorManager.BoundTradeUpdate(s);
             }
-            return Task.CompletedTask;
         }
     }
 }

@@ -20,10 +20,10 @@ namespace UsefulCompanions.Behaviors
     {
         public override void RegisterEvents()
         {
-            CampaignEvents.SettlementEntered.AddNonSerializedListener(this, new Action<MobileParty, Settlement, Hero>(OnSettlementEntered2));
+            CampaignEvents.SettlementEntered.AddNonSerializedListener(this, OnSettlementEntered2);
             // The new-game follow-up is registered again here because this override replaces the
             // base registrations.
-            CampaignEvents.OnNewGameCreatedPartialFollowUpEvent.AddNonSerializedListener(this, new Action<CampaignGameStarter, int>(base.OnNewGameCreatedPartialFollowUpEvent));
+            CampaignEvents.OnNewGameCreatedPartialFollowUpEvent.AddNonSerializedListener(this, base.OnNewGameCreatedPartialFollowUpEvent);
         }
 
         public void OnSettlementEntered2(MobileParty mobileParty, Settlement settlement, Hero hero)
@@ -32,7 +32,7 @@ namespace UsefulCompanions.Behaviors
             // When the option is on, player-clan parties never trigger the base automatic troop
             // giving.
             if (!Campaign.Current.GameStarted || mobileParty == null || mobileParty.LeaderHero == null || //default
-                (mobileParty.LeaderHero.Clan == Clan.PlayerClan && remove_auto_give_troops == true))   //user settings
+                (mobileParty.LeaderHero.Clan == Clan.PlayerClan && remove_auto_give_troops))   //user settings
                 return;
 
             base.OnSettlementEntered(mobileParty, settlement, hero);

@@ -88,7 +88,7 @@ namespace UsefulCompanions.Core
 
                 // TradeBound is written through reflection, so this breaks silently if the
                 // property is renamed or loses its setter.
-                System.Reflection.PropertyInfo propInfo = typeof(Village).GetProperty("TradeBound", BindingFlags.Instance | BindingFlags.Public);
+                PropertyInfo propInfo = typeof(Village).GetProperty("TradeBound", BindingFlags.Instance | BindingFlags.Public);
                 propInfo.SetValue(v, neighborTowns[maxIndex].Settlement);
             }
         }
@@ -110,7 +110,7 @@ namespace UsefulCompanions.Core
             int limit = s.Party.PrisonerSizeLimit;
             // Keeps the prison at 90% of its limit, or at its hero count if that is larger, e.g.
             // limit 100 with 120 prisoners sells 30.
-            int toSold = prisonRoster.TotalManCount - (int)Math.Max(limit * 0.9, (double)prisonRoster.TotalHeroes);
+            int toSold = prisonRoster.TotalManCount - (int)Math.Max(limit * 0.9, prisonRoster.TotalHeroes);
             if (toSold > 0)
             {
                 int totalGold = 0;

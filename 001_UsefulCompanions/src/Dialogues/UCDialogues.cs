@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using static UsefulCompanions.Dialogues.UCDialogues;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;
 using NoHarmony2;
@@ -33,9 +32,9 @@ namespace UsefulCompanions.Dialogues
 
         public override void RegisterEvents()
         {
-            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, new Action<CampaignGameStarter>(AddPlayerConversations));
-            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, new Action<CampaignGameStarter>(AddUCMenus));
-            CampaignEvents.OnSettlementLeftEvent.AddNonSerializedListener(this, new Action<MobileParty, Settlement>(Q_auto_buy_food));
+            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, AddPlayerConversations);
+            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, AddUCMenus);
+            CampaignEvents.OnSettlementLeftEvent.AddNonSerializedListener(this, Q_auto_buy_food);
         }
 
         /// <summary>
@@ -54,14 +53,14 @@ namespace UsefulCompanions.Dialogues
         {
             gStart.AddPlayerLine("clan_member_manage_inventory", "hero_main_options", "lord_pretalk",
                 "{=UCDp0001}Let me inspect your inventory.",
-                new ConversationSentence.OnConditionDelegate(Clan_member_manage_inventory_condition),
-                new ConversationSentence.OnConsequenceDelegate(Clan_member_manage_inventory_consequence),
+                Clan_member_manage_inventory_condition,
+                Clan_member_manage_inventory_consequence,
                 100, null, null);
 
             gStart.AddPlayerLine("uc_soft_respec", "companion_role", "uc_soft_respec_results",
                 "{=UCDc0000}I think you need to focus on different skills.",
-                new ConversationSentence.OnConditionDelegate(Respec_Companion_Condition),
-                new ConversationSentence.OnConsequenceDelegate(Respec_Companion_Consequence),
+                Respec_Companion_Condition,
+                Respec_Companion_Consequence,
                 100, null, null);
             // Both replies share one id and input token, and they are told apart only by the temp
             // flag.
@@ -109,10 +108,10 @@ namespace UsefulCompanions.Dialogues
 
             gStart.AddPlayerLine("quartermaster_moral_on", "quartermaster_menu", "quartermaster_resupply",
                 "{=UCDqs008}Try to maximize party moral.",
-                () => qd.active && !qd.improveM, () => qd.SwitchMoralBoost(), 100, null, null);
+                () => qd.active && !qd.improveM, qd.SwitchMoralBoost, 100, null, null);
             gStart.AddPlayerLine("quartermaster_moral_off", "quartermaster_menu", "quartermaster_resupply",
                 "{=UCDqs009}Always buy the cheapest.",
-                () => qd.active && qd.improveM, () => qd.SwitchMoralBoost(), 100, null, null);
+                () => qd.active && qd.improveM, qd.SwitchMoralBoost, 100, null, null);
 
             gStart.AddPlayerLine("quartermaster_exit", "quartermaster_menu", "companion_role_pretalk",
                 "{=UCDqs010}Let's talk about something else.",
@@ -254,7 +253,7 @@ namespace UsefulCompanions.Dialogues
         private void Respec_Companion_Consequence()
         {
             Hero hero = Hero.OneToOneConversationHero;
-            temp = Utils.UCHeroManip.SoftRespec(hero);
+            temp = UCHeroManip.SoftRespec(hero);
         }
     }
 

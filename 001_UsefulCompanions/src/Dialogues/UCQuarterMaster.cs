@@ -7,6 +7,9 @@ using TaleWorlds.CampaignSystem.Party;
 using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.Library;
+using TaleWorlds.Localization;
+using NoHarmony2;
+using static NoHarmony2.FileManager;
 
 namespace UsefulCompanions.Dialogues
 {
@@ -111,9 +114,9 @@ namespace UsefulCompanions.Dialogues
 			foreach (ItemRosterElement elt in marketplace.ItemRoster) {
 				if (!elt.IsEmpty && elt.EquipmentElement.Item.IsFood) {
 					if (marketplace.IsVillage)
-						nbFoodMarket.Add(new Tuple<ItemObject, ushort, ushort>(elt.EquipmentElement.Item, (ushort)elt.Amount, (ushort)(marketplace.Village.GetItemPrice(elt.EquipmentElement, mp))));
+						nbFoodMarket.Add(new Tuple<ItemObject, ushort, ushort>(elt.EquipmentElement.Item, (ushort)elt.Amount, (ushort)marketplace.Village.GetItemPrice(elt.EquipmentElement, mp)));
 					else
-						nbFoodMarket.Add(new Tuple<ItemObject, ushort, ushort>(elt.EquipmentElement.Item, (ushort)elt.Amount, (ushort)(marketplace.Town.GetItemPrice(elt.EquipmentElement, mp))));
+						nbFoodMarket.Add(new Tuple<ItemObject, ushort, ushort>(elt.EquipmentElement.Item, (ushort)elt.Amount, (ushort)marketplace.Town.GetItemPrice(elt.EquipmentElement, mp)));
 
 					if (nbFoodParty.ContainsKey(elt.EquipmentElement.Item) && nbFoodParty[elt.EquipmentElement.Item] < (foodCons * sDays / 3.5))
 						nbFRPar += nbFoodParty[elt.EquipmentElement.Item];
@@ -199,12 +202,12 @@ namespace UsefulCompanions.Dialogues
 				if ((maxBuy * elt.Item1.Weight) > maxWeight) {
 					maxBuy = (int)(maxWeight / elt.Item1.Weight);
 					over = true;
-					InformationManager.DisplayMessage(new InformationMessage(mp.EffectiveQuartermaster.Name?.ToString() + new TaleWorlds.Localization.TextObject("{=UCDqs029} : No carry capacity left for supplies.")));
+					InformationManager.DisplayMessage(new InformationMessage(mp.EffectiveQuartermaster.Name?.ToString() + new TextObject("{=UCDqs029} : No carry capacity left for supplies.")));
 				}
 				if ((maxBuy * elt.Item3) > maxGold) {
 					maxBuy = maxGold / elt.Item3;
 					over = true;
-					InformationManager.DisplayMessage(new InformationMessage(mp.EffectiveQuartermaster.Name?.ToString() + new TaleWorlds.Localization.TextObject("{=UCDqs030} : I need more funds to buy supplies.")));
+					InformationManager.DisplayMessage(new InformationMessage(mp.EffectiveQuartermaster.Name?.ToString() + new TextObject("{=UCDqs030} : I need more funds to buy supplies.")));
 				}
 
 				if (maxBuy > 0) {
@@ -230,7 +233,7 @@ namespace UsefulCompanions.Dialogues
 				}
 			} catch (Exception) {
 				InformationManager.DisplayMessage(new InformationMessage(mp.EffectiveQuartermaster.Name + " couldn't buy food."));
-				NoHarmony2.NHLoader.instance.NHFiles.Log(NoHarmony2.FileManager.LogLvl.DEBUG, "Quarter Master couldn't buy food.");
+				NHLoader.instance.NHFiles.Log(LogLvl.DEBUG, "Quarter Master couldn't buy food.");
 			}
 			MobileParty.MainParty.EffectiveQuartermaster?.AddSkillXp(DefaultSkills.Trade, moralBoost);
 		}

@@ -10,7 +10,6 @@ using TaleWorlds.Localization;
 using TaleWorlds.MountAndBlade;
 using UsefulCompanions.Dialogues;
 using UsefulCompanions.Utils;
-using static UsefulCompanions.Dialogues.UCDialogues;
 
 namespace UsefulCompanions.Models
 {

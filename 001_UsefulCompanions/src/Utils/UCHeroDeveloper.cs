@@ -27,12 +27,12 @@ namespace UsefulCompanions.Utils
         {
             // Each skill adds 2 * value^2.2, and 2000 comes off the total. One skill at 100 gives
             // about 2 * 25119 = 50238, so 48238 after the offset.
-            int TotalXP = (int)Skills.All.Sum(s => 2f * MathF.Pow((float)this.managedHero.GetSkillValue(s), 2.2f)) - 2000;
+            int TotalXP = (int)Skills.All.Sum(s => 2f * MathF.Pow(managedHero.GetSkillValue(s), 2.2f)) - 2000;
             // The level is the first one from 1 to 62 whose required amount is above the total. If
             // none is, Level keeps its old value.
             for (byte lvl = 1; lvl < 63; lvl++)
             {
-                if (Campaign.Current.Models.CharacterDevelopmentModel.SkillsRequiredForLevel((int)lvl) > TotalXP)
+                if (Campaign.Current.Models.CharacterDevelopmentModel.SkillsRequiredForLevel(lvl) > TotalXP)
                 {
                     managedHero.Level = lvl;
                     break;
@@ -68,7 +68,7 @@ namespace UsefulCompanions.Utils
                 if (relevantAttributes[att] == 0) continue;//skip on no relevant levels
                 // The cast to int truncates, so fractional shares are dropped and some points can
                 // stay unspent after the loop.
-                int pointsToAdd = Math.Min((int)((float)relevantAttributes[att] * unitValue), managedHero.HeroDeveloper.UnspentAttributePoints);//multiply relevant levels by unit value. We cannot add more than we have, though, so take the lesser of the two options
+                int pointsToAdd = Math.Min((int)(relevantAttributes[att] * unitValue), managedHero.HeroDeveloper.UnspentAttributePoints);//multiply relevant levels by unit value. We cannot add more than we have, though, so take the lesser of the two options
                 // checkUnspentPoints is false because the unspent count is lowered by hand on the
                 // next line.
                 managedHero.HeroDeveloper.AddAttribute(att, pointsToAdd, checkUnspentPoints: false);//add points now
@@ -77,7 +77,6 @@ namespace UsefulCompanions.Utils
             foreach (SkillObject skill in Skills.All)
             {
                 managedHero.HeroDeveloper.InitializeSkillXp(skill);
-                int currentSkillLevel = managedHero.GetSkillValue(skill);
             }
         }
     }

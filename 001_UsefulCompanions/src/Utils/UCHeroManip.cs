@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.CharacterDevelopment;
+using TaleWorlds.CampaignSystem.Settlements;
 using TaleWorlds.Core;
 using TaleWorlds.ObjectSystem;
 using static NoHarmony2.FileManager;
@@ -32,7 +33,7 @@ namespace UsefulCompanions.Utils
         /// Despite the default of null, template is dereferenced at once, so a null template
         /// throws.
         /// </summary>
-        public static Hero UCCreateNewWanderer(TaleWorlds.CampaignSystem.Settlements.Settlement tspawn, CharacterObject template = null)
+        public static Hero UCCreateNewWanderer(Settlement tspawn, CharacterObject template = null)
         {
             int age;
             // Young templates get an age from ComesOfAge+5 up to 26 years above that; e.g. with 18
@@ -138,7 +139,7 @@ namespace UsefulCompanions.Utils
                         int currentSkill = (minimumSkill - (currentFocus * pointsPerFocus)) - h.GetSkillValue(skills[i][j]);
                         if (currentSkill > pointsPerTier)
                         {
-                            max = Math.Min(max, (int)Math.Floor((float)((float)currentSkill / (float)pointsPerTier)));
+                            max = Math.Min(max, (int)Math.Floor((float)currentSkill / pointsPerTier));
                             changed = true;
                         }
                         else

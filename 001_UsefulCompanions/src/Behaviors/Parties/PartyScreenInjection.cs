@@ -4,6 +4,7 @@ using TaleWorlds.CampaignSystem;
 using TaleWorlds.Core;
 using TaleWorlds.SaveSystem;
 using TaleWorlds.Engine.GauntletUI;
+using TaleWorlds.GauntletUI.Data;
 using TaleWorlds.ScreenSystem;
 using TaleWorlds.CampaignSystem.Actions;
 using TaleWorlds.CampaignSystem.Roster;
@@ -36,7 +37,7 @@ namespace UsefulCompanions.Behaviors.Parties
         public override void RegisterEvents()
         {
             // The tutorial context change is used as the signal that the party screen has opened.
-            Game.Current.EventManager.RegisterEvent<TutorialContextChangedEvent>(new Action<TutorialContextChangedEvent>(PartyScreenInjec));
+            Game.Current.EventManager.RegisterEvent<TutorialContextChangedEvent>(PartyScreenInjec);
         }
 
         public void PartyScreenInjec(TutorialContextChangedEvent eve)
@@ -65,16 +66,16 @@ namespace UsefulCompanions.Behaviors.Parties
             decorated = PartyScreenManager.PartyScreenLogic.IsTroopTransferableDelegate;
 
             PartyScreenManager.PartyScreenLogic.IsTroopTransferableDelegate = 
-                new IsTroopTransferableDelegate(ClanManageTroopTransferableDelegate);
+                ClanManageTroopTransferableDelegate;
 
             // The existing view models are refreshed by hand because they computed transferability
             // before the delegate was replaced.
             var firstOrDefault = ((GauntletLayer)ScreenManager.FocusedLayer).MoviesAndDataSources;
             PartyVM partyVM = null;
-            foreach (Tuple<global::TaleWorlds.GauntletUI.Data.IGauntletMovie, global::TaleWorlds.Library.ViewModel> ds in firstOrDefault)
+            foreach (Tuple<IGauntletMovie, ViewModel> ds in firstOrDefault)
             {
                 if (ds.Item1.MovieName == "PartyScreen")
-                    partyVM = ((PartyVM)ds.Item2);
+                    partyVM = (PartyVM)ds.Item2;
             }
 
             // Assumes a "PartyScreen" movie is loaded; otherwise partyVM stays null and this

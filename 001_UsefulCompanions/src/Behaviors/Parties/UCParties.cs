@@ -42,14 +42,14 @@ namespace UsefulCompanions.Behaviors.Parties
         public override void RegisterEvents()
         {
             CampaignEvents.OnAfterSessionLaunchedEvent.AddNonSerializedListener(this, Initialize);
-            Game.Current.EventManager.RegisterEvent<TutorialContextChangedEvent>(new Action<TutorialContextChangedEvent>(ScreenWatch));
+            Game.Current.EventManager.RegisterEvent<TutorialContextChangedEvent>(ScreenWatch);
             CampaignEvents.OnPartyDisbandedEvent.AddNonSerializedListener(this, DisbandParty);
             CampaignEvents.OnPartyLeaderChangeOfferCanceledEvent.AddNonSerializedListener(this, ChangeLeader);
         }
 
         public override void SyncData(IDataStore dataStore)
         {
-            dataStore.SyncData<Dictionary<Hero, UCPartySave>>("UC_parties", ref UCPartyList);
+            dataStore.SyncData("UC_parties", ref UCPartyList);
         }
         public class UCPartiesTypeDefiner : SaveableTypeDefiner
         {
@@ -145,9 +145,8 @@ namespace UsefulCompanions.Behaviors.Parties
         {
             if (h.PartyBelongedTo == null) return;
             MobileParty tmp = h.PartyBelongedTo;
-            UCPartySave newSave = new UCPartySave(tmp);
             // Overwrites any earlier snapshot for this leader with the party as it is now.
-            UCPartyList[h] =newSave;
+            UCPartyList[h] = new UCPartySave(tmp);
         }
         public void DisbandParty(MobileParty mob, Settlement set)
         {
@@ -183,8 +182,7 @@ namespace UsefulCompanions.Behaviors.Parties
                 }
                 else
                 {
-                    UCPartySave newSave = new UCPartySave(tmp);
-                    UCPartyList.Add(tmp.LeaderHero,newSave);
+                    UCPartyList.Add(tmp.LeaderHero, new UCPartySave(tmp));
 
                 }
             }
@@ -194,7 +192,7 @@ namespace UsefulCompanions.Behaviors.Parties
         {
             // The config flag disables the feature when true, so a true value means "do not
             // rebuild" despite the local name.
-            bool shouldRebuild = (bool)NoHarmony2.NHLoader.instance.configMod["disable_party_rebuild"].Item1;
+            bool shouldRebuild = (bool)NHLoader.instance.configMod["disable_party_rebuild"].Item1;
             if (shouldRebuild) return;
             // Entries are collected and removed after the loop, because removing from UCPartyList
             // while enumerating it would throw.
