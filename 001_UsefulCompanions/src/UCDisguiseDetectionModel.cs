@@ -19,49 +19,49 @@ namespace UsefulCompanions
     {
         public override float CalculateDisguiseDetectionProbability(Settlement settlement)
         {
-            float num = 0f;
+            float levelSum = 0f;
 			int count = 0;
-            Hero effectiveer = MobileParty.MainParty.EffectiveScout;
+            Hero scout = MobileParty.MainParty.EffectiveScout;
 			if (settlement.MilitiaPartyComponent != null && settlement.MilitiaPartyComponent.Party != null)
 			{
 				foreach (TroopRosterElement troopRosterElement in settlement.MilitiaPartyComponent.Party.MemberRoster.GetTroopRoster())
 				{
 					count += troopRosterElement.Number;
-					num += troopRosterElement.Number * (float)troopRosterElement.Character.Level;
+					levelSum += troopRosterElement.Number * (float)troopRosterElement.Character.Level;
 				}
 			}
 			if (settlement.Town != null && settlement.Town.GarrisonParty != null)
 			{
-				foreach (TroopRosterElement troopRosterElement2 in settlement.Town.GarrisonParty.MemberRoster.GetTroopRoster())
+				foreach (TroopRosterElement troopRosterElement in settlement.Town.GarrisonParty.MemberRoster.GetTroopRoster())
 				{
-					count += troopRosterElement2.Number;
-					num += troopRosterElement2.Number * (float)troopRosterElement2.Character.Level;
+					count += troopRosterElement.Number;
+					levelSum += troopRosterElement.Number * (float)troopRosterElement.Character.Level;
 				}
 			}
-			float num2 = Hero.MainHero.GetSkillValue(DefaultSkills.Roguery);
-			if (Hero.MainHero.GetPerkValue(DefaultPerks.Roguery.TwoFaced) && num2 > 0f)
+			float roguery = Hero.MainHero.GetSkillValue(DefaultSkills.Roguery);
+			if (Hero.MainHero.GetPerkValue(DefaultPerks.Roguery.TwoFaced) && roguery > 0f)
 			{
-				num2 *= 1f + DefaultPerks.Roguery.TwoFaced.PrimaryBonus * 0.01f;
+				roguery *= 1f + DefaultPerks.Roguery.TwoFaced.PrimaryBonus * 0.01f;
 			}
 			// Detection pressure grows with renown and the average troop level of militia and
 			// garrison; Math.Max avoids dividing by zero when both are empty.
-			float num3 = 0.0001f * (float)Clan.PlayerClan.Renown + 0.005f * (num / Math.Max(1, count));
-			if (effectiveer != null && effectiveer != Hero.MainHero)
+			float detectionPressure = 0.0001f * (float)Clan.PlayerClan.Renown + 0.005f * (levelSum / Math.Max(1, count));
+			if (scout != null && scout != Hero.MainHero)
 			{
-				if (effectiveer.GetPerkValue(DefaultPerks.Roguery.TwoFaced) && effectiveer.GetSkillValue(DefaultSkills.Roguery) > 0f)
+				if (scout.GetPerkValue(DefaultPerks.Roguery.TwoFaced) && scout.GetSkillValue(DefaultSkills.Roguery) > 0f)
 				{
 					// A companion scout adds a fifth of their Roguery, raised by the TwoFaced
 					// bonus when they have the perk.
-					num2 += effectiveer.GetSkillValue(DefaultSkills.Roguery) / 5f * (1f + DefaultPerks.Roguery.TwoFaced.PrimaryBonus * 0.01f);
+					roguery += scout.GetSkillValue(DefaultSkills.Roguery) / 5f * (1f + DefaultPerks.Roguery.TwoFaced.PrimaryBonus * 0.01f);
 				}
 				else
 				{
-					num2 += effectiveer.GetSkillValue(DefaultSkills.Roguery) / 5f;
+					roguery += scout.GetSkillValue(DefaultSkills.Roguery) / 5f;
 				}
 			}
 			// For example, Roguery 100 with no scout, renown 0 and average level 10 gives 0.3 −
 			// 0.05 + 0.3 = 0.55, clamped to 0–1.
-			return MathF.Clamp(0.003f * num2 - num3 + 0.3f, 0f, 1f);
+			return MathF.Clamp(0.003f * roguery - detectionPressure + 0.3f, 0f, 1f);
         }
     }
 }

@@ -23,12 +23,12 @@ namespace UsefulCompanions
         private void OnTournamentWon(CharacterObject winner, MBReadOnlyList<CharacterObject> pList, Town place, ItemObject reward)
         {
             if(!winner.IsHero) return;
-            Hero Winner = winner.HeroObject;
-            // The null check on Winner comes after Winner is already dereferenced, so it cannot
-            // stop a null access; the player's own clan is never rewarded.
-            if(Winner.IsHumanPlayerCharacter || Winner == null || Winner.Clan == null || Winner.Clan.Leader == null) return;
+            Hero winnerHero = winner.HeroObject;
+            // The null check on winnerHero comes after winnerHero is already dereferenced, so it
+            // cannot stop a null access; the player's own clan is never rewarded.
+            if(winnerHero.IsHumanPlayerCharacter || winnerHero == null || winnerHero.Clan == null || winnerHero.Clan.Leader == null) return;
             // The clan leader, not the winner, receives the 500 gold.
-            Winner.Clan.Leader.Gold += 500;
+            winnerHero.Clan.Leader.Gold += 500;
         }
 
     }

@@ -75,14 +75,14 @@ namespace UsefulCompanions
             List<Settlement> stospawn = new List<Settlement>();
             foreach(Town t in Town.AllTowns)
             {
-                int temp = t.Settlement.HeroesWithoutParty.Where((Hero wdr) => wdr.CanBeCompanion).Count();
+                int recruitable = t.Settlement.HeroesWithoutParty.Where((Hero wdr) => wdr.CanBeCompanion).Count();
                 // Towns with no recruitable hero are candidates for new wanderers while generation
                 // is on; otherwise towns with fewer than two receive moved heroes.
-                if(temp < 1 && generatemore)
+                if(recruitable < 1 && generatemore)
                     Tlist.Add(t);
-                else if (temp < 2)
+                else if (recruitable < 2)
                     stospawn.Add(t.Settlement);
-                if(temp < 5) continue;
+                if(recruitable < 5) continue;
                 // Scans from the end, keeps the first five recruitable heroes found and queues
                 // every one after them to move, so a town with seven keeps five and gives up two.
                 for(int i = 0, j = t.Settlement.HeroesWithoutParty.Count - 1; j >= 0; j--)

@@ -40,16 +40,16 @@ namespace UsefulCompanions.Behaviors {
             int throwing = 0;
             int athletics = 0;
             int riding = 0;
-            int traitLevelOver2 = 0;
+            int traitLevel = 0;
 
             // fightingSkillValues ends up as the highest of Fighter and every fighting style trait
             // above zero. It later scales all weapon, athletics and riding values.
             int fightingSkillValues = templateCharacter.GetTraitLevel(DefaultTraits.Fighter);
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.KnightFightingSkills);
-            if(traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.KnightFightingSkills);
+            if(traitLevel > 0)
             {
-                fightingSkillValues = traitLevelOver2 > fightingSkillValues ? traitLevelOver2 : fightingSkillValues;
+                fightingSkillValues = traitLevel > fightingSkillValues ? traitLevel : fightingSkillValues;
                 riding += 50;
                 oneHanded += 10;
                 polearm += 20;
@@ -59,95 +59,95 @@ namespace UsefulCompanions.Behaviors {
                 athletics += 10;
             }
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.CavalryFightingSkills);
-            if(traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.CavalryFightingSkills);
+            if(traitLevel > 0)
             {
-                fightingSkillValues = traitLevelOver2 > fightingSkillValues ? traitLevelOver2 : fightingSkillValues;
+                fightingSkillValues = traitLevel > fightingSkillValues ? traitLevel : fightingSkillValues;
                 riding += 50;
-                polearm += (5 + traitLevelOver2 * 5);
-                throwing += (25 + traitLevelOver2 * 5);
+                polearm += (5 + traitLevel * 5);
+                throwing += (25 + traitLevel * 5);
                 bow -= 20;
-                crossbow -= (30 + traitLevelOver2 * 10);
+                crossbow -= (30 + traitLevel * 10);
                 twoHanded -= 20;
                 athletics -= 10;
             }
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.HorseArcherFightingSkills);
-            if(traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.HorseArcherFightingSkills);
+            if(traitLevel > 0)
             {
-                fightingSkillValues = traitLevelOver2 > fightingSkillValues ? traitLevelOver2 : fightingSkillValues;
-                riding += 35 + traitLevelOver2 * 5;
-                bow += 35 + traitLevelOver2 * 5;
+                fightingSkillValues = traitLevel > fightingSkillValues ? traitLevel : fightingSkillValues;
+                riding += 35 + traitLevel * 5;
+                bow += 35 + traitLevel * 5;
                 polearm -= 20;
                 twoHanded -= 10;
                 crossbow -= 10;
-                throwing -= 20 + traitLevelOver2 * 10;
+                throwing -= 20 + traitLevel * 10;
                 athletics -= 10;
             }
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.ArcherFIghtingSkills);
-            if(traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.ArcherFIghtingSkills);
+            if(traitLevel > 0)
             {
-                fightingSkillValues = traitLevelOver2 > fightingSkillValues ? traitLevelOver2 : fightingSkillValues;
-                twoHanded -= 25 + traitLevelOver2 * 5;
-                polearm -= 25 + traitLevelOver2 * 5;
-                riding -= 25 + traitLevelOver2 * 5;
+                fightingSkillValues = traitLevel > fightingSkillValues ? traitLevel : fightingSkillValues;
+                twoHanded -= 25 + traitLevel * 5;
+                polearm -= 25 + traitLevel * 5;
+                riding -= 25 + traitLevel * 5;
                 crossbow -= 20;
                 throwing -= 20;
-                bow += 50 + traitLevelOver2 * 10;
-                athletics += 15 + traitLevelOver2 * 5;
+                bow += 50 + traitLevel * 10;
+                athletics += 15 + traitLevel * 5;
             }
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.CrossbowmanStyle);
-            if(traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.CrossbowmanStyle);
+            if(traitLevel > 0)
             {
-                fightingSkillValues = traitLevelOver2 > fightingSkillValues ? traitLevelOver2 : fightingSkillValues;
-                crossbow += 50 + traitLevelOver2 * 10;
-                throwing -= 15 + traitLevelOver2 * 5;
-                polearm -= 15 + traitLevelOver2 * 5;
+                fightingSkillValues = traitLevel > fightingSkillValues ? traitLevel : fightingSkillValues;
+                crossbow += 50 + traitLevel * 10;
+                throwing -= 15 + traitLevel * 5;
+                polearm -= 15 + traitLevel * 5;
                 twoHanded -= 10;
                 bow -= 20;
                 athletics -= 10;
                 riding -= 20;
             }
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.HuscarlFightingSkills);
-            if(traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.HuscarlFightingSkills);
+            if(traitLevel > 0)
             {
-                fightingSkillValues = traitLevelOver2 > fightingSkillValues ? traitLevelOver2 : fightingSkillValues;
+                fightingSkillValues = traitLevel > fightingSkillValues ? traitLevel : fightingSkillValues;
                 twoHanded += 50;
-                polearm += 15 + traitLevelOver2 * 5;
-                bow -= 15 + traitLevelOver2 * 5;
-                crossbow -= 15 + traitLevelOver2 * 5;
+                polearm += 15 + traitLevel * 5;
+                bow -= 15 + traitLevel * 5;
+                crossbow -= 15 + traitLevel * 5;
                 throwing -= 10;
-                athletics += 5 + traitLevelOver2 * 5;
+                athletics += 5 + traitLevel * 5;
                 riding -= 30;
             }
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.PeltastFightingSkills);
-            if(traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.PeltastFightingSkills);
+            if(traitLevel > 0)
             {
-                fightingSkillValues = traitLevelOver2 > fightingSkillValues ? traitLevelOver2 : fightingSkillValues;
-                throwing += 35 + traitLevelOver2 * 5;
-                athletics += 25 + traitLevelOver2 * 5;
+                fightingSkillValues = traitLevel > fightingSkillValues ? traitLevel : fightingSkillValues;
+                throwing += 35 + traitLevel * 5;
+                athletics += 25 + traitLevel * 5;
                 oneHanded += 20;
                 twoHanded -= 20;
                 polearm -= 20;
-                bow -= 15 + traitLevelOver2 * 5;
-                crossbow -= 15 + traitLevelOver2 * 5;
+                bow -= 15 + traitLevel * 5;
+                crossbow -= 15 + traitLevel * 5;
                 riding -= 10;
             }
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.HopliteFightingSkills);
-            if(traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.HopliteFightingSkills);
+            if(traitLevel > 0)
             {
-                fightingSkillValues = traitLevelOver2 > fightingSkillValues ? traitLevelOver2 : fightingSkillValues;
-                polearm += 20 + traitLevelOver2 * 5;
-                oneHanded += 10 + traitLevelOver2 * 5;
+                fightingSkillValues = traitLevel > fightingSkillValues ? traitLevel : fightingSkillValues;
+                polearm += 20 + traitLevel * 5;
+                oneHanded += 10 + traitLevel * 5;
                 twoHanded -= 10;
                 athletics -= 10;
-                bow -= 15 + traitLevelOver2 * 5;
-                crossbow -= 15 + traitLevelOver2 * 5;
+                bow -= 15 + traitLevel * 5;
+                crossbow -= 15 + traitLevel * 5;
                 riding -= 10;
             }
 
@@ -175,73 +175,73 @@ namespace UsefulCompanions.Behaviors {
             // add to it.
             int rogue = templateCharacter.GetTraitLevel(DefaultTraits.RogueSkills) * nonfighting;
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.WoodsScoutSkills);
-            if (traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.WoodsScoutSkills);
+            if (traitLevel > 0)
             {
-                scoutSkill = traitLevelOver2 > scoutSkill ? traitLevelOver2 : scoutSkill;
+                scoutSkill = traitLevel > scoutSkill ? traitLevel : scoutSkill;
                 // Integer division: a WoodsScout level of 3 adds 3 * 20 / 2 = 30 to bow and 60 / 4
                 // = 15 to athletics.
-                bow += traitLevelOver2 * nonfighting / 2;
-                athletics += traitLevelOver2 * nonfighting / 4;
+                bow += traitLevel * nonfighting / 2;
+                athletics += traitLevel * nonfighting / 4;
             }
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.HillScoutSkills);
-            if (traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.HillScoutSkills);
+            if (traitLevel > 0)
             {
-                scoutSkill = traitLevelOver2 > scoutSkill ? traitLevelOver2 : scoutSkill;
-                scoutingNonFight += traitLevelOver2 * nonfighting / 2;
-                riding += traitLevelOver2 * nonfighting / 4;
+                scoutSkill = traitLevel > scoutSkill ? traitLevel : scoutSkill;
+                scoutingNonFight += traitLevel * nonfighting / 2;
+                riding += traitLevel * nonfighting / 4;
             }
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.SteppeScoutSkills);
-            if (traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.SteppeScoutSkills);
+            if (traitLevel > 0)
             {
-                scoutSkill = traitLevelOver2 > scoutSkill ? traitLevelOver2 : scoutSkill;
-                scoutingNonFight += traitLevelOver2 * nonfighting / 2;
-                riding += traitLevelOver2 * nonfighting / 4;
+                scoutSkill = traitLevel > scoutSkill ? traitLevel : scoutSkill;
+                scoutingNonFight += traitLevel * nonfighting / 2;
+                riding += traitLevel * nonfighting / 4;
             }
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.DesertScoutSkills);
-            if (traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.DesertScoutSkills);
+            if (traitLevel > 0)
             {
-                scoutSkill = traitLevelOver2 > scoutSkill ? traitLevelOver2 : scoutSkill;
-                rogue += traitLevelOver2 * nonfighting / 2;
-                riding += traitLevelOver2 * nonfighting / 4;
+                scoutSkill = traitLevel > scoutSkill ? traitLevel : scoutSkill;
+                rogue += traitLevel * nonfighting / 2;
+                riding += traitLevel * nonfighting / 4;
             }
 
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.MarshesLore);
-            if (traitLevelOver2 > 0)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.MarshesLore);
+            if (traitLevel > 0)
             {
-                scoutSkill = traitLevelOver2 > scoutSkill ? traitLevelOver2 : scoutSkill;
-                rogue += traitLevelOver2 * nonfighting / 2;
-                athletics += traitLevelOver2 * nonfighting / 4;
+                scoutSkill = traitLevel > scoutSkill ? traitLevel : scoutSkill;
+                rogue += traitLevel * nonfighting / 2;
+                athletics += traitLevel * nonfighting / 4;
             }
             // Scouting gets 20 per level of the highest scout trait, on top of the half-rate
             // amounts from the hill and steppe traits. Hill 2 alone gives 20 + 40 = 60.
             scoutingNonFight += scoutSkill * nonfighting;
 
-            int engineeringFromTraitLevelUint8 = templateCharacter.GetTraitLevel(DefaultTraits.Siegecraft) * nonfighting;
-            int medicineFromTraitLevelUint8 = templateCharacter.GetTraitLevel(DefaultTraits.Surgery) * nonfighting;
-            int craftingFromTraitLevelUint8 = templateCharacter.GetTraitLevel(DefaultTraits.Blacksmith) * nonfighting;
+            int engineering = templateCharacter.GetTraitLevel(DefaultTraits.Siegecraft) * nonfighting;
+            int medicine = templateCharacter.GetTraitLevel(DefaultTraits.Surgery) * nonfighting;
+            int crafting = templateCharacter.GetTraitLevel(DefaultTraits.Blacksmith) * nonfighting;
 
             //Manager
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.Manager);
-            int tradeFromTraitLevelUint8 = traitLevelOver2 * nonfighting;
-            int stewardFromTraitLevelUint8 = traitLevelOver2 * nonfighting;
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.Manager);
+            int trade = traitLevel * nonfighting;
+            int steward = traitLevel * nonfighting;
 
             //Politician
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.Politician);
-            int charmFromTraitLevelUint8 = traitLevelOver2 * nonfighting;
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.Politician);
+            int charm = traitLevel * nonfighting;
             // Politician gives leadership at half rate (level 2 gives 20). Commander replaces it
             // below only if its full-rate value is higher.
-            int leadershipFromTraitLevelUint8 = traitLevelOver2 * nonfighting / 2;
+            int leadership = traitLevel * nonfighting / 2;
 
             //Commander
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.Commander);
-            int tacticsFromTraitLevelUint8 = traitLevelOver2 * nonfighting;
-            if (traitLevelOver2 * nonfighting > leadershipFromTraitLevelUint8)
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.Commander);
+            int tactics = traitLevel * nonfighting;
+            if (traitLevel * nonfighting > leadership)
             {
-                leadershipFromTraitLevelUint8 = traitLevelOver2 * nonfighting;
+                leadership = traitLevel * nonfighting;
             }
 
             // The switch reads the hero's own occupation, not the template's. The
@@ -251,57 +251,57 @@ namespace UsefulCompanions.Behaviors {
             {
                 case Occupation.Merchant:
                     fightingSkillValues = 3;
-                    charmFromTraitLevelUint8 = 100;
-                    tradeFromTraitLevelUint8 = 110;
+                    charm = 100;
+                    trade = 110;
                     // Merchants and the Preacher raise the trait-based values, and the other cases
                     // fix them outright.
-                    stewardFromTraitLevelUint8 -= 10;
+                    steward -= 10;
                     break;
                 case Occupation.GangLeader:
                     fightingSkillValues = 6;
-                    charmFromTraitLevelUint8 = 100;
-                    tradeFromTraitLevelUint8 = 100;
+                    charm = 100;
+                    trade = 100;
                     rogue += 120;
                     break;
                 case Occupation.Artisan:
                 case Occupation.Headman:
                 case Occupation.RuralNotable:
                     fightingSkillValues = 4;
-                    charmFromTraitLevelUint8 = 100;
-                    tradeFromTraitLevelUint8 = 100;
+                    charm = 100;
+                    trade = 100;
                     if (hero.IsRuralNotable)
                     {
                         // Rural notables end up with trade 80 instead of 100.
-                        tradeFromTraitLevelUint8 -= 20;
+                        trade -= 20;
                     }
                     break;
                 case Occupation.Preacher:
                     fightingSkillValues = 2;
-                    charmFromTraitLevelUint8 = 75;
-                    tradeFromTraitLevelUint8 = 80;
-                    leadershipFromTraitLevelUint8 += 30;
+                    charm = 75;
+                    trade = 80;
+                    leadership += 30;
                     break;
             }
 
             //SergeantCommand
-            traitLevelOver2 = templateCharacter.GetTraitLevel(DefaultTraits.SergeantCommandSkills);
+            traitLevel = templateCharacter.GetTraitLevel(DefaultTraits.SergeantCommandSkills);
             // SergeantCommand sets floors of 15 per level for leadership and 10 per level for
             // tactics. These are raised values only, never lowered.
-            if (leadershipFromTraitLevelUint8 < traitLevelOver2 * 15)
+            if (leadership < traitLevel * 15)
             {
-                leadershipFromTraitLevelUint8 = traitLevelOver2 * 15;
+                leadership = traitLevel * 15;
             }
-            if (tacticsFromTraitLevelUint8 < traitLevelOver2 * 10)
+            if (tactics < traitLevel * 10)
             {
-                tacticsFromTraitLevelUint8 = traitLevelOver2 * 10;
+                tactics = traitLevel * 10;
             }
 
             // Nobles get 20 riding here and another 50 in the next check, 70 in total. Minor
             // faction heroes get only the 50.
             if (hero.IsNoble)
             {
-                leadershipFromTraitLevelUint8 += 10;
-                tradeFromTraitLevelUint8 -= 10;
+                leadership += 10;
+                trade -= 10;
                 riding += 20;
             }
 
@@ -362,14 +362,14 @@ namespace UsefulCompanions.Behaviors {
             SetSkill(hero, DefaultSkills.Roguery, rogue);
 
             SetSkill(hero, DefaultSkills.Scouting, scoutingNonFight);
-            SetSkill(hero, DefaultSkills.Engineering, engineeringFromTraitLevelUint8);
-            SetSkill(hero, DefaultSkills.Charm, charmFromTraitLevelUint8);
-            SetSkill(hero, DefaultSkills.Leadership, leadershipFromTraitLevelUint8);
-            SetSkill(hero, DefaultSkills.Tactics, tacticsFromTraitLevelUint8);
-            SetSkill(hero, DefaultSkills.Steward, stewardFromTraitLevelUint8);
-            SetSkill(hero, DefaultSkills.Trade, tradeFromTraitLevelUint8);
-            SetSkill(hero, DefaultSkills.Crafting, craftingFromTraitLevelUint8);
-            SetSkill(hero, DefaultSkills.Medicine, medicineFromTraitLevelUint8);
+            SetSkill(hero, DefaultSkills.Engineering, engineering);
+            SetSkill(hero, DefaultSkills.Charm, charm);
+            SetSkill(hero, DefaultSkills.Leadership, leadership);
+            SetSkill(hero, DefaultSkills.Tactics, tactics);
+            SetSkill(hero, DefaultSkills.Steward, steward);
+            SetSkill(hero, DefaultSkills.Trade, trade);
+            SetSkill(hero, DefaultSkills.Crafting, crafting);
+            SetSkill(hero, DefaultSkills.Medicine, medicine);
         }
     }
 }

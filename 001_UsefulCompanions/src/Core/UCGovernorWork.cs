@@ -110,30 +110,30 @@ namespace UsefulCompanions.Core
             int limit = s.Party.PrisonerSizeLimit;
             // Keeps the prison at 90% of its limit, or at its hero count if that is larger, e.g.
             // limit 100 with 120 prisoners sells 30.
-            int toSold = prisonRoster.TotalManCount - (int)Math.Max(limit * 0.9, prisonRoster.TotalHeroes);
-            if (toSold > 0)
+            int toSell = prisonRoster.TotalManCount - (int)Math.Max(limit * 0.9, prisonRoster.TotalHeroes);
+            if (toSell > 0)
             {
                 int totalGold = 0;
                 sellRoster = TroopRoster.CreateDummyTroopRoster();
                 // Heroes are never sold, and the lowest tiers go first.
-                foreach (TroopRosterElement troopRoster in prisonRoster.GetTroopRoster().Where(t => !t.Character.IsHero).OrderBy(r => r.Character.Tier))
+                foreach (TroopRosterElement troop in prisonRoster.GetTroopRoster().Where(t => !t.Character.IsHero).OrderBy(r => r.Character.Tier))
                 {
                     // Only part of this stack is needed, so a new element carrying just the
                     // remaining count is sold.
-                    if (troopRoster.Number > toSold)
+                    if (troop.Number > toSell)
                     {
-                        TroopRosterElement rt = new TroopRosterElement(troopRoster.Character);
-                        rt.Number = toSold;
+                        TroopRosterElement rt = new TroopRosterElement(troop.Character);
+                        rt.Number = toSell;
                         sellRoster.Add(rt);
-                        totalGold += troopRoster.Character.Tier * toSold;
+                        totalGold += troop.Character.Tier * toSell;
                         break;
                     }
 
-                    sellRoster.Add(troopRoster);
-                    toSold = toSold - troopRoster.Number;
-                    totalGold += troopRoster.Character.Tier * troopRoster.Number;
+                    sellRoster.Add(troop);
+                    toSell = toSell - troop.Number;
+                    totalGold += troop.Character.Tier * troop.Number;
 
-                    if (toSold <= 0)
+                    if (toSell <= 0)
                         break;
                 }
 
@@ -152,7 +152,7 @@ namespace UsefulCompanions.Core
         {
             Hero governor = s.Town.Governor;
             int baseScore = governor.GetSkillValue(DefaultSkills.Charm) / 10;
-            List<string> suspName = new List<string>();
+            List<string> newSupporters = new List<string>();
             // Union removes duplicate notables between the town and its bound villages.
             foreach (Hero n in s.Notables.Union(s.BoundVillages.SelectMany(v => v.Settlement.Notables)))
             {
@@ -177,7 +177,7 @@ namespace UsefulCompanions.Core
                         n.SupporterOf = n.CurrentSettlement.OwnerClan;
                         s.Town.Governor.AddSkillXp(DefaultSkills.Charm, 5);
                         if (n.CurrentSettlement.OwnerClan == Clan.PlayerClan)
-                            suspName.Add(n.Name.ToString());
+                            newSupporters.Add(n.Name.ToString());
                     }
                 }
                 else if (n.SupporterOf != n.CurrentSettlement.OwnerClan)
@@ -189,20 +189,20 @@ namespace UsefulCompanions.Core
                         n.SupporterOf = n.CurrentSettlement.OwnerClan;
                         s.Town.Governor.AddSkillXp(DefaultSkills.Charm, 10);
                         if (n.CurrentSettlement.OwnerClan == Clan.PlayerClan)
-                            suspName.Add(n.Name.ToString());
+                            newSupporters.Add(n.Name.ToString());
                     }
                 }
             }
 
 
-            if (suspName.Count == 1)
-                InformationManager.DisplayMessage(new InformationMessage(suspName[0] + " now supports our clan"));
-            else if (suspName.Count > 1)
+            if (newSupporters.Count == 1)
+                InformationManager.DisplayMessage(new InformationMessage(newSupporters[0] + " now supports our clan"));
+            else if (newSupporters.Count > 1)
             {
-                string textOut = suspName[0];
-                for (int i = 1; i < suspName.Count; i++)
+                string textOut = newSupporters[0];
+                for (int i = 1; i < newSupporters.Count; i++)
                 {
-                    textOut += (", " + suspName[i]);
+                    textOut += (", " + newSupporters[i]);
                 }
                 InformationManager.DisplayMessage(new InformationMessage(textOut + " now support our clan"));
             }

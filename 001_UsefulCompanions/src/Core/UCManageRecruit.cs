@@ -65,15 +65,15 @@ namespace UsefulCompanions.Core
                 if (party.Party.NumberOfRegularMembers < party.Party.PartySizeLimit / 2)
                     n = 5;
 
-                CharacterObject mm = GetMercenary(settlement.Culture, party.LeaderHero.GetSkillValue(DefaultSkills.Leadership));
-                if (mm == null)
+                CharacterObject mercenary = GetMercenary(settlement.Culture, party.LeaderHero.GetSkillValue(DefaultSkills.Leadership));
+                if (mercenary == null)
                     return;
-                party.AddElementToMemberRoster(mm, n, false);
+                party.AddElementToMemberRoster(mercenary, n, false);
 
-                party.LeaderHero.AddSkillXp(DefaultSkills.Leadership, mm.Tier * 2 * n);
-                party.LeaderHero.AddSkillXp(DefaultSkills.Tactics, mm.Tier * 2 * n);
+                party.LeaderHero.AddSkillXp(DefaultSkills.Leadership, mercenary.Tier * 2 * n);
+                party.LeaderHero.AddSkillXp(DefaultSkills.Tactics, mercenary.Tier * 2 * n);
 
-                int price = Campaign.Current.Models.PartyWageModel.GetTroopRecruitmentCost(mm, party.LeaderHero, false);
+                int price = Campaign.Current.Models.PartyWageModel.GetTroopRecruitmentCost(mercenary, party.LeaderHero, false);
                 // The trade gold charge is not checked against the caravan's funds, so it can go
                 // negative.
                 party.PartyTradeGold -= price * n;

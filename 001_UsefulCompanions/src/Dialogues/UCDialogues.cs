@@ -28,7 +28,7 @@ namespace UsefulCompanions.Dialogues
         /// Result of the last respec attempt. It is set in the consequence before the reply lines
         /// test it, so it picks which reply is shown.
         /// </summary>
-        private bool temp = false;
+        private bool respecChanged = false;
 
         public override void RegisterEvents()
         {
@@ -62,16 +62,16 @@ namespace UsefulCompanions.Dialogues
                 Respec_Companion_Condition,
                 Respec_Companion_Consequence,
                 100, null, null);
-            // Both replies share one id and input token, and they are told apart only by the temp
-            // flag.
+            // Both replies share one id and input token, and they are told apart only by the
+            // respecChanged flag.
             gStart.AddDialogLine("uc_soft_respec_on", "uc_soft_respec_results", "uc_respec_menu",
                 "{=UCDc0001}Fine, I'll focus on different skills.",
-                () => temp,
+                () => respecChanged,
                 null,
                 100, null);
             gStart.AddDialogLine("uc_soft_respec_on", "uc_soft_respec_results", "uc_respec_menu",
                 "{=UCDc0002}I don't think I can change anything right now.",
-                () => !temp,
+                () => !respecChanged,
                 null,
                 100, null);
             gStart.AddPlayerLine("uc_soft_respec_exit", "uc_respec_menu", "companion_role_pretalk",
@@ -253,7 +253,7 @@ namespace UsefulCompanions.Dialogues
         private void Respec_Companion_Consequence()
         {
             Hero hero = Hero.OneToOneConversationHero;
-            temp = UCHeroManip.SoftRespec(hero);
+            respecChanged = UCHeroManip.SoftRespec(hero);
         }
     }
 
@@ -267,11 +267,11 @@ namespace UsefulCompanions.Dialogues
             args.optionLeaveType = GameMenuOption.LeaveType.Submenu;
             // Union removes duplicates between clan heroes and companions. The option shows if any
             // of them governs the current town.
-            foreach (Hero hero2 in Clan.PlayerClan.Heroes.Union(Clan.PlayerClan.Companions))
+            foreach (Hero hero in Clan.PlayerClan.Heroes.Union(Clan.PlayerClan.Companions))
             {
                 // Settlement.CurrentSettlement must be a town here. A null Town would match a hero
                 // who governs nothing.
-                if (hero2.GovernorOf == Settlement.CurrentSettlement.Town)
+                if (hero.GovernorOf == Settlement.CurrentSettlement.Town)
                     return true;
             }
             return false;

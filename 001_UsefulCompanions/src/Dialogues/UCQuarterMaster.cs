@@ -139,14 +139,14 @@ namespace UsefulCompanions.Dialogues
 			nbFoodMarket = nbFoodMarket.OrderBy(t => t.Item3).ToList();
 
 			Dictionary<ItemObject, Tuple<ushort, ushort>> plannedBuy = new Dictionary<ItemObject, Tuple<ushort, ushort>>();
-			int moralBoost = 0;
+			int tradeXp = 0;
 			for (byte i = 0; i < nbFoodMarket.Count && nbFood > 0; i++) {
 				int maxBuy;
 				if (improveM) {
-					ushort y = 0;
+					ushort inParty = 0;
 					if (nbFoodParty.ContainsKey(nbFoodMarket[i].Item1))
-						y = nbFoodParty[nbFoodMarket[i].Item1];
-					maxBuy = Math.Min(nbFRPar - y, nbFood);
+						inParty = nbFoodParty[nbFoodMarket[i].Item1];
+					maxBuy = Math.Min(nbFRPar - inParty, nbFood);
 				} else
 					maxBuy = nbFood;
 				// In cheapest mode, if the next item costs under 10% more, some of the amount is
@@ -179,25 +179,25 @@ namespace UsefulCompanions.Dialogues
 					break;
 				}
 
-				ushort g = 0;
+				ushort planned = 0;
 				if (plannedBuy.ContainsKey(elt.Item1))
-					g = plannedBuy[elt.Item1].Item1;
+					planned = plannedBuy[elt.Item1].Item1;
 				if (nbFoodParty.ContainsKey(elt.Item1)) {
 					// Skips a type already at its limit: in morale mode sDays/3.5 days of food or
 					// twice the per-type quota, otherwise 90% of the whole target.
-					if ((improveM && (nbFoodParty[elt.Item1] + g > foodCons * sDays / 3.5 || nbFoodParty[elt.Item1] > nbFRPar * 2)) || (!improveM && nbFoodParty[elt.Item1] + g > (foodCons * sDays) * 0.9)) {
+					if ((improveM && (nbFoodParty[elt.Item1] + planned > foodCons * sDays / 3.5 || nbFoodParty[elt.Item1] > nbFRPar * 2)) || (!improveM && nbFoodParty[elt.Item1] + planned > (foodCons * sDays) * 0.9)) {
 						continue;
 					}
 				}
 
-				int maxBuy = Math.Min(elt.Item2 - g, nbFood);
+				int maxBuy = Math.Min(elt.Item2 - planned, nbFood);
 				if (improveM)
-					maxBuy = Math.Min(elt.Item2 - g, maxFoodBuy);
+					maxBuy = Math.Min(elt.Item2 - planned, maxFoodBuy);
 
 				if (plannedBuy.ContainsKey(elt.Item1))
-					g = plannedBuy[elt.Item1].Item1;
+					planned = plannedBuy[elt.Item1].Item1;
 				else
-					g = 0;
+					planned = 0;
 
 				if ((maxBuy * elt.Item1.Weight) > maxWeight) {
 					maxBuy = (int)(maxWeight / elt.Item1.Weight);
@@ -229,13 +229,13 @@ namespace UsefulCompanions.Dialogues
 					marketplace.ItemRoster.Remove(new ItemRosterElement(elt.Key, elt.Value.Item1));
 					GiveGoldAction.ApplyForCharacterToSettlement(mp.LeaderHero, marketplace, elt.Value.Item1 * elt.Value.Item2, true);
 					// Trade xp is a fifth of the gold spent, e.g. 10 items at 12 each gives 24.
-					moralBoost += elt.Value.Item1 * elt.Value.Item2 / 5;
+					tradeXp += elt.Value.Item1 * elt.Value.Item2 / 5;
 				}
 			} catch (Exception) {
 				InformationManager.DisplayMessage(new InformationMessage(mp.EffectiveQuartermaster.Name + " couldn't buy food."));
 				NHLoader.instance.NHFiles.Log(LogLvl.DEBUG, "Quarter Master couldn't buy food.");
 			}
-			MobileParty.MainParty.EffectiveQuartermaster?.AddSkillXp(DefaultSkills.Trade, moralBoost);
+			MobileParty.MainParty.EffectiveQuartermaster?.AddSkillXp(DefaultSkills.Trade, tradeXp);
 		}
 	}
 }

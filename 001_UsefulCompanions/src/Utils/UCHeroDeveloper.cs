@@ -27,12 +27,12 @@ namespace UsefulCompanions.Utils
         {
             // Each skill adds 2 * value^2.2, and 2000 comes off the total. One skill at 100 gives
             // about 2 * 25119 = 50238, so 48238 after the offset.
-            int TotalXP = (int)Skills.All.Sum(s => 2f * MathF.Pow(managedHero.GetSkillValue(s), 2.2f)) - 2000;
+            int totalXP = (int)Skills.All.Sum(s => 2f * MathF.Pow(managedHero.GetSkillValue(s), 2.2f)) - 2000;
             // The level is the first one from 1 to 62 whose required amount is above the total. If
             // none is, Level keeps its old value.
             for (byte lvl = 1; lvl < 63; lvl++)
             {
-                if (Campaign.Current.Models.CharacterDevelopmentModel.SkillsRequiredForLevel(lvl) > TotalXP)
+                if (Campaign.Current.Models.CharacterDevelopmentModel.SkillsRequiredForLevel(lvl) > totalXP)
                 {
                     managedHero.Level = lvl;
                     break;

@@ -37,10 +37,10 @@ namespace UsefulCompanions.Behaviors.Parties
         public override void RegisterEvents()
         {
             // The tutorial context change is used as the signal that the party screen has opened.
-            Game.Current.EventManager.RegisterEvent<TutorialContextChangedEvent>(PartyScreenInjec);
+            Game.Current.EventManager.RegisterEvent<TutorialContextChangedEvent>(InjectPartyScreen);
         }
 
-        public void PartyScreenInjec(TutorialContextChangedEvent eve)
+        public void InjectPartyScreen(TutorialContextChangedEvent eve)
         {
             if(eve.NewContext !=  TutorialContexts.PartyScreen)
             {
@@ -70,9 +70,9 @@ namespace UsefulCompanions.Behaviors.Parties
 
             // The existing view models are refreshed by hand because they computed transferability
             // before the delegate was replaced.
-            var firstOrDefault = ((GauntletLayer)ScreenManager.FocusedLayer).MoviesAndDataSources;
+            var moviesAndDataSources = ((GauntletLayer)ScreenManager.FocusedLayer).MoviesAndDataSources;
             PartyVM partyVM = null;
-            foreach (Tuple<IGauntletMovie, ViewModel> ds in firstOrDefault)
+            foreach (Tuple<IGauntletMovie, ViewModel> ds in moviesAndDataSources)
             {
                 if (ds.Item1.MovieName == "PartyScreen")
                     partyVM = (PartyVM)ds.Item2;

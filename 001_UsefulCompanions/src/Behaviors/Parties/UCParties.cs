@@ -69,25 +69,25 @@ namespace UsefulCompanions.Behaviors.Parties
         }
         public class UCPartySave
         {
-            public UCPartySave(MobileParty tmp)
+            public UCPartySave(MobileParty party)
             {
                 rebuild = true;
 
                 // Records every hero in the member roster except the leader, so heroList holds
                 // only companions to bring back.
-                foreach (TroopRosterElement t in tmp.Party.MemberRoster.GetTroopRoster())
+                foreach (TroopRosterElement t in party.Party.MemberRoster.GetTroopRoster())
                 {
-                    if (t.Character.IsHero && t.Character.HeroObject != tmp.LeaderHero) heroList.Add(t.Character.HeroObject);
+                    if (t.Character.IsHero && t.Character.HeroObject != party.LeaderHero) heroList.Add(t.Character.HeroObject);
                 }
                 // A role is stored only if it belongs to a recorded companion; a role held by the
                 // leader or by someone outside the roster is left null.
-                if (tmp.EffectiveEngineer!=tmp.LeaderHero && heroList.Contains(tmp.EffectiveEngineer)) engineer = tmp.EffectiveEngineer;
-                if (tmp.EffectiveQuartermaster != tmp.LeaderHero && heroList.Contains(tmp.EffectiveQuartermaster)) quarterMaster = tmp.EffectiveQuartermaster;
-                if (tmp.EffectiveScout != tmp.LeaderHero && heroList.Contains(tmp.EffectiveScout)) scout = tmp.EffectiveScout;
-                if (tmp.EffectiveSurgeon!=tmp.LeaderHero && heroList.Contains(tmp.EffectiveSurgeon)) surgeon = tmp.EffectiveSurgeon;
-                objective = tmp.Objective;
-                iscaravan = tmp.IsCaravan;
-                origin = tmp.HomeSettlement;
+                if (party.EffectiveEngineer!=party.LeaderHero && heroList.Contains(party.EffectiveEngineer)) engineer = party.EffectiveEngineer;
+                if (party.EffectiveQuartermaster != party.LeaderHero && heroList.Contains(party.EffectiveQuartermaster)) quarterMaster = party.EffectiveQuartermaster;
+                if (party.EffectiveScout != party.LeaderHero && heroList.Contains(party.EffectiveScout)) scout = party.EffectiveScout;
+                if (party.EffectiveSurgeon!=party.LeaderHero && heroList.Contains(party.EffectiveSurgeon)) surgeon = party.EffectiveSurgeon;
+                objective = party.Objective;
+                iscaravan = party.IsCaravan;
+                origin = party.HomeSettlement;
             }
             [SaveableField(1)]
             public Hero engineer =null;
@@ -144,9 +144,9 @@ namespace UsefulCompanions.Behaviors.Parties
         public void UpdateParty(Hero h)
         {
             if (h.PartyBelongedTo == null) return;
-            MobileParty tmp = h.PartyBelongedTo;
+            MobileParty party = h.PartyBelongedTo;
             // Overwrites any earlier snapshot for this leader with the party as it is now.
-            UCPartyList[h] = new UCPartySave(tmp);
+            UCPartyList[h] = new UCPartySave(party);
         }
         public void DisbandParty(MobileParty mob, Settlement set)
         {
@@ -171,18 +171,18 @@ namespace UsefulCompanions.Behaviors.Parties
             {
 
                 if (h.IsDead || h.IsDisabled || h.IsHumanPlayerCharacter) continue;
-                MobileParty tmp = h.PartyBelongedTo;
+                MobileParty party = h.PartyBelongedTo;
                 // Only heroes who lead their own party are recorded; party members and the
                 // player's party are skipped.
-                if (tmp == null || tmp.LeaderHero == null || tmp.LeaderHero != h || tmp.LeaderHero.IsHumanPlayerCharacter) continue;
-                if (UCPartyList.ContainsKey(tmp.LeaderHero))
+                if (party == null || party.LeaderHero == null || party.LeaderHero != h || party.LeaderHero.IsHumanPlayerCharacter) continue;
+                if (UCPartyList.ContainsKey(party.LeaderHero))
                 {
                     if (init) continue;
                     UpdateParty(h);
                 }
                 else
                 {
-                    UCPartyList.Add(tmp.LeaderHero, new UCPartySave(tmp));
+                    UCPartyList.Add(party.LeaderHero, new UCPartySave(party));
 
                 }
             }
@@ -190,10 +190,8 @@ namespace UsefulCompanions.Behaviors.Parties
 
         public void RebuildParties()
         {
-            // The config flag disables the feature when true, so a true value means "do not
-            // rebuild" despite the local name.
-            bool shouldRebuild = (bool)NHLoader.instance.configMod["disable_party_rebuild"].Item1;
-            if (shouldRebuild) return;
+            bool rebuildDisabled = (bool)NHLoader.instance.configMod["disable_party_rebuild"].Item1;
+            if (rebuildDisabled) return;
             // Entries are collected and removed after the loop, because removing from UCPartyList
             // while enumerating it would throw.
             List<Hero> removeList = new List<Hero>();
